@@ -11,16 +11,25 @@ namespace Ralretix
     public partial class App : Application
     {
         /// <summary>
-        /// One shared ApiServices instance for the whole app, reachable from any page or view model
-        /// through App.
+        /// One shared ApiRalretixService instance for the whole app, reachable from any page or view
+        /// model through App.
         /// </summary>
-        public static ApiServices apiServices = new ApiServices();
+        public static ApiRalretixService apiServices = new ApiRalretixService();
 
         /// <summary>
         /// Static state that lives for the app's lifetime and is visible to every page.
         /// </summary>
         public static Reservas Reservas;
-        public static Tickets Tickets;
+        public static Ticket Tickets;
+
+        static RalretixDatabase database;
+
+        /// <summary>
+        /// The local store, opened on first use in the app's data folder.
+        /// </summary>
+        public static RalretixDatabase Database =>
+            database ?? (database = new RalretixDatabase(System.IO.Path.Combine(
+                System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Ralretix.db3")));
 
         public static RegionInfo MyRegion;
 
@@ -28,8 +37,9 @@ namespace Ralretix
         {
             InitializeComponent();
 
-            // The app always starts at the login page.
-            MainPage = new LoginCasaPage();
+            // The app starts at the Shell's first item, the country page, which skips itself once
+            // a country is saved.
+            MainPage = new AppShell();
         }
 
         protected override void OnStart()

@@ -170,7 +170,7 @@ namespace Ralretix.ViewModels
                                 if (getTickets.StatusCode == HttpStatusCode.OK)
                                 {
                                     await App.Database.DeletralreTixsAsync(sale.SaleId);
-                                    var tickets = JsonConvert.DeserializeObject<List<Tickets>>(await getTickets.Content.ReadAsStringAsync());
+                                    var tickets = JsonConvert.DeserializeObject<List<Ticket>>(await getTickets.Content.ReadAsStringAsync());
                                     await App.Database.SavralreTixsAsync(tickets);
                                 }
                             }

@@ -516,11 +516,11 @@ namespace Ralretix.ViewModels
                 var qrGenerator = new QRCodeGenerator();
                 var eccLevel = ECCLevel.Q;
                 QRCodeData data = qrGenerator.CreateQrCode(TicketQrCode, eccLevel);
-                // The QR is rendered at a fixed 1024×1024. OnPaint stretches it to the canvas
-                // size.
+                // The QR is rendered at a fixed 1024×1024 on a transparent ground, so the page's
+                // rainbow shows between the modules. OnPaint stretches it to the canvas size.
                 var info = new SKImageInfo(1024, 1024);
                 var surface = SKSurface.Create(info);
-                surface.Canvas.Render(data, info.Width, info.Height, SKColors.Black, SKColors.Black);
+                surface.Canvas.Render(data, info.Width, info.Height, SKColors.Transparent, SKColors.Black);
                 Image = surface.Snapshot();
             }
             else
@@ -801,9 +801,9 @@ namespace Ralretix.ViewModels
         {
             
 
-            // Applies the stored server offset so the code follows server time rather than device
-            // time.
-            var secondsOfDay = DateTime.UtcNow.Add(_timeStamp.difference);
+            // Takes off the stored offset (device less server) so the code follows server time
+            // rather than device time.
+            var secondsOfDay = DateTime.UtcNow.Subtract(_timeStamp.difference);
 
             byte[] bytes = Base32Encoding.ToBytes("BASE32SECRETPLACEHOLDER");
             // 8-digit code on a 30-second step, so the value changes at each 30-second boundary of

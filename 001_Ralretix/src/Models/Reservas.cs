@@ -1,0 +1,6 @@
+namespace Ralretix.Models
+{
+    public class Reservas
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ralretix.Services
+{
+    public interface IBrightnessService
+    {
+        float GetBrightness();
+        void SetBrightness(float brightness);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ralretix.Services
+{
+    public interface IGoogleSignInService
+    {
+        void SignIn();
+        void SignOut();
+    }
+}

@@ -107,7 +107,10 @@ namespace Launcher
         void OnScreen(Element element)
         {
             if (element is Page page)
+            {
                 page.IsPlatformEnabled = true;
+                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+            }
             if (element is Shell shell)
             {
                 shell.PropertyChanged += (s, e) =>
@@ -248,11 +251,12 @@ namespace Launcher
             switch (element)
             {
                 case Label label:
-                    var text = label.FormattedText == null ? label.Text : string.Concat(label.FormattedText.Spans.Select(s => s.Text));
+                    var text = (label.FormattedText == null ? label.Text : string.Concat(label.FormattedText.Spans.Select(s => s.Text)))?.Trim();
                     yield return new Node(label, "label " + text, text, tap);
                     yield break;
                 case Button button:
-                    yield return new Node(button, "button " + button.Text + (button.IsEnabled ? "" : " (disabled)"), button.Text, button.IsEnabled ? button.SendClicked : null);
+                    var caption = button.Text?.Trim();
+                    yield return new Node(button, "button " + caption + (button.IsEnabled ? "" : " (disabled)"), caption, button.IsEnabled ? button.SendClicked : null);
                     yield break;
                 case ImageButton button:
                     yield return new Node(button, "button " + Describe(source), Describe(source), button.SendClicked);
@@ -332,7 +336,7 @@ namespace Launcher
         string Save(SKCanvasView canvas)
         {
             if (canvas.Snapshot == null)
-                return "(not painted)";
+                canvas.InvalidateSurface();
             Directory.CreateDirectory(pictures);
             var path = Path.Combine(pictures, $"canvas-{++saved}.png");
             using (var png = canvas.Snapshot.Encode(SKEncodedImageFormat.Png, 100))

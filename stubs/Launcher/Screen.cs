@@ -76,6 +76,7 @@ namespace Launcher
             }
             finally
             {
+                MessagingCenter.Unsubscribe<Page, AlertArguments>(screen, Page.AlertSignalName);
                 SetSynchronizationContext(null);
                 Console.Out.Flush();
                 Console.SetOut(console);
@@ -151,7 +152,8 @@ namespace Launcher
                     var picker = Find<Picker>(nodes, p => p.Title == name, "picker " + name);
                     if (picker != null && !picker.Items.Contains(value))
                         Console.WriteLine($"pick: {name} has no \"{value}\"");
-                    picker?.SelectedIndex = picker.Items.IndexOf(value);
+                    else if (picker != null)
+                        picker.SelectedIndex = picker.Items.IndexOf(value);
                     break;
                 case "check":
                     var box = Find<CheckBox>(nodes, b => true, "check box");
@@ -226,8 +228,6 @@ namespace Launcher
                 yield break;
             if (Shell.GetNavBarIsVisible(page) && !string.IsNullOrEmpty(page.Title))
                 yield return new Node(page, "title " + page.Title, null, null);
-            foreach (var item in page.ToolbarItems)
-                yield return new Node(page, "toolbar " + item.Text, item.Text, ((IMenuItemController)item).Activate);
             foreach (var node in Walk(page, null))
                 yield return node;
             var shell = Shell;
@@ -258,9 +258,6 @@ namespace Launcher
                     var caption = button.Text?.Trim();
                     yield return new Node(button, "button " + caption + (button.IsEnabled ? "" : " (disabled)"), caption, button.IsEnabled ? button.SendClicked : null);
                     yield break;
-                case ImageButton button:
-                    yield return new Node(button, "button " + Describe(source), Describe(source), button.SendClicked);
-                    yield break;
                 case InputView input:
                     var shown = input is Entry { IsPassword: true } ? new string('•', input.Text?.Length ?? 0) : input.Text;
                     yield return new Node(input, $"entry [{input.Placeholder}] {shown}", input.Placeholder, null);
@@ -269,13 +266,10 @@ namespace Launcher
                     yield return new Node(box, "check " + (box.IsChecked ? "[x]" : "[ ]"), null, null);
                     yield break;
                 case Picker picker:
-                    yield return new Node(picker, $"picker {picker.Title}: {(picker.SelectedIndex < 0 ? "" : picker.Items[picker.SelectedIndex])} ({string.Join(", ", picker.Items)})", picker.Title, null);
+                    yield return new Node(picker, $"picker {picker.Title}:{(picker.SelectedIndex < 0 ? "" : " " + picker.Items[picker.SelectedIndex])} ({string.Join(", ", picker.Items)})", picker.Title, null);
                     yield break;
                 case SKCanvasView canvas:
                     yield return new Node(canvas, "canvas", null, tap);
-                    yield break;
-                case ActivityIndicator { IsRunning: true }:
-                    yield return new Node(element, "busy", null, null);
                     yield break;
                 case ItemsView or ListView:
                     foreach (var node in Items(element))
@@ -322,8 +316,6 @@ namespace Launcher
                 foreach (var node in inner)
                     yield return node with { Line = null };
             }
-            if (index == 0 && (list as ItemsView)?.EmptyView is string empty)
-                yield return new Node(list, "label " + empty, empty, null);
         }
 
         static string Describe(ImageSource source) => source switch

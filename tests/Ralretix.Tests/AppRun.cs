@@ -40,7 +40,14 @@ namespace Ralretix.Tests
         /// Starts the app with the given settings, types the script and returns what the screen
         /// printed. A data folder that already chose its country starts at the login page.
         /// </summary>
-        public static string App(string script, string dataHome, string apiUrl, params (string, string)[] settings)
+        public static string App(string script, string dataHome, string apiUrl, params (string, string)[] settings) =>
+            App(script, () => "", dataHome, apiUrl, settings);
+
+        /// <summary>
+        /// As above; once the script is typed, rest (which may wait, e.g. for a mail on the server)
+        /// gives the commands typed after it.
+        /// </summary>
+        public static string App(string script, Func<string> rest, string dataHome, string apiUrl, params (string, string)[] settings)
         {
             var start = new ProcessStartInfo("dotnet", "\"" + Program("Launcher") + "\"")
             {
@@ -58,9 +65,11 @@ namespace Ralretix.Tests
                 start.Environment[name] = value;
             using var app = System.Diagnostics.Process.Start(start);
             var error = app.StandardError.ReadToEndAsync();
-            app.StandardInput.Write(script.Replace("\r", ""));
-            app.StandardInput.Close();
             var output = app.StandardOutput.ReadToEndAsync();
+            app.StandardInput.Write(script.Replace("\r", ""));
+            app.StandardInput.Flush();
+            app.StandardInput.Write(rest().Replace("\r", ""));
+            app.StandardInput.Close();
             Assert.True(app.WaitForExit(120000), "the app did not end");
             return output.Result + error.Result;
         }

@@ -683,6 +683,7 @@ namespace Ralretix.ViewModels
         /// </summary>
         async void UpdateDataTransfer()
         {
+            TicketSelected.RecipientName = FullName;
             EmailReceptor = "";
             EmailConfirmar = "";
             FullName = "";

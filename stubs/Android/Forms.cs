@@ -24,11 +24,12 @@ namespace Xamarin.Forms.Platform.Android
             DependencyService.Register<ISystemResourcesProvider, Resources>();
         }
 
+        // The phone that Xamarin.Essentials' DeviceDisplay stand-in describes: 1080 x 2400 px at density 3.
         class Info : DeviceInfo
         {
-            public override Size PixelScreenSize => new Size(1080, 1920);
-            public override Size ScaledScreenSize => new Size(411, 731);
-            public override double ScalingFactor => 2.625;
+            public override Size PixelScreenSize => new Size(1080, 2400);
+            public override Size ScaledScreenSize => new Size(360, 800);
+            public override double ScalingFactor => 3;
         }
 
         class Resources : ISystemResourcesProvider

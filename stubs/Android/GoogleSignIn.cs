@@ -1,12 +1,9 @@
 // Stand-in for Google Play services sign-in (Xamarin.GooglePlayServices.Auth, no device here): the account picker answers with GOOGLE_ACCOUNT ("email;given names;family names"; unset: the user cancels).
 using System;
-using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
-using System.Text.Json;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
+using StandIns;
 
 namespace Android.Gms.Common.Apis
 {
@@ -53,28 +50,15 @@ namespace Android.Gms.Auth.Api.SignIn
 
         static (Result, Intent) PickAccount()
         {
-            var account = Environment.GetEnvironmentVariable("GOOGLE_ACCOUNT");
-            if (string.IsNullOrEmpty(account))
+            var account = SignInAccount.FromSetting("GOOGLE_ACCOUNT");
+            if (account == null)
                 return (Result.Canceled, new Intent());
-            var names = account.Split(';');
-            var id = string.Concat(SHA256.HashData(Encoding.UTF8.GetBytes(names[0])).Take(7).Select(b => b.ToString("D3")));
-            // An ID token as Google signs it, less the signature: header.payload.
-            var token = Base64Url(new { alg = "none", typ = "JWT" }) + "." + Base64Url(new
-            {
-                iss = "https://accounts.google.com",
-                sub = id,
-                email = names[0],
-                given_name = names.ElementAtOrDefault(1),
-                family_name = names.ElementAtOrDefault(2),
-            }) + ".";
+            var id = account.GoogleId;
             return (Result.Ok, new Intent
             {
-                Extra = new GoogleSignInAccount { IdToken = token, Email = names[0], GivenName = names.ElementAtOrDefault(1), FamilyName = names.ElementAtOrDefault(2), Id = id },
+                Extra = new GoogleSignInAccount { IdToken = account.IdToken(id), Email = account.Email, GivenName = account.GivenName, FamilyName = account.FamilyName, Id = id },
             });
         }
-
-        static string Base64Url(object json) =>
-            Convert.ToBase64String(JsonSerializer.SerializeToUtf8Bytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
     }
 
     public static class GoogleSignIn

@@ -1,9 +1,8 @@
 // Stand-in for the Plugin.FacebookClient package (not served here): Facebook's sign-in, answered by the FACEBOOK_ACCOUNT setting ("email;given names;family names"; unset: the user cancels).
 using System;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace Plugin.FacebookClient
 {
@@ -46,22 +45,16 @@ namespace Plugin.FacebookClient
 
             public Task<FacebookResponse<bool>> LoginAsync(string[] permissions)
             {
-                var account = Environment.GetEnvironmentVariable("FACEBOOK_ACCOUNT");
-                if (string.IsNullOrWhiteSpace(account))
+                var account = SignInAccount.FromSetting("FACEBOOK_ACCOUNT");
+                if (account == null)
                     return Task.FromResult(new FacebookResponse<bool>(FacebookActionStatus.Canceled, false));
-                var p = (account + ";;").Split(';');
-                var email = p[0].Trim();
-                using (var sha = SHA256.Create())
-                {
-                    var hash = sha.ComputeHash(Encoding.UTF8.GetBytes(email.ToLowerInvariant()));
-                    ActiveUserId = (BitConverter.ToUInt64(hash, 0) % 100000000000000000UL).ToString();
-                    ActiveToken = "EAAR" + Convert.ToBase64String(hash).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-                }
+                ActiveUserId = (BitConverter.ToUInt64(account.Hash, 0) % 100000000000000000UL).ToString();
+                ActiveToken = "EAAR" + SignInAccount.Base64Url(account.Hash);
                 user = new JObject
                 {
                     ["id"] = ActiveUserId,
-                    ["name"] = (p[1].Trim() + " " + p[2].Trim()).Trim(),
-                    ["email"] = email,
+                    ["name"] = account.Name,
+                    ["email"] = account.Email,
                     ["picture"] = new JObject { ["data"] = new JObject { ["url"] = $"https://graph.facebook.com/{ActiveUserId}/picture" } },
                 };
                 return Task.FromResult(new FacebookResponse<bool>(FacebookActionStatus.Completed, true));

@@ -2,10 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using StandIns;
 
 namespace Xamarin.Auth
 {
@@ -70,39 +69,27 @@ namespace Xamarin.Auth
         internal override void Run()
         {
             Console.Out.WriteLine($"browser: {authorizeUrl}?client_id={Uri.EscapeDataString(clientId ?? "")}&redirect_uri={Uri.EscapeDataString(redirectUrl?.OriginalString ?? "")}&response_type=code&scope={Uri.EscapeDataString(scope ?? "")}");
-            var setting = Environment.GetEnvironmentVariable("GOOGLE_ACCOUNT");
-            if (string.IsNullOrWhiteSpace(setting))
+            var account = SignInAccount.FromSetting("GOOGLE_ACCOUNT");
+            if (account == null)
             {
                 OnCancelled();
                 return;
             }
-            var p = (setting + ";;").Split(';');
-            string email = p[0].Trim(), given = p[1].Trim(), family = p[2].Trim();
-            string id, accessToken;
-            using (var sha = SHA256.Create())
-            {
-                var hash = sha.ComputeHash(Encoding.UTF8.GetBytes(email.ToLowerInvariant()));
-                id = "1" + (BitConverter.ToUInt64(hash, 0) % 10000000000000000000UL).ToString("D19");
-                accessToken = "ya29." + B64(hash);
-            }
-            var claims = new Dictionary<string, string> { ["email"] = email, ["given_name"] = given, ["family_name"] = family, ["sub"] = id };
+            var id = account.GoogleId;
+            var accessToken = "ya29." + SignInAccount.Base64Url(account.Hash);
             lock (UserInfo)
                 UserInfo[accessToken] = JsonConvert.SerializeObject(new Dictionary<string, string>
                 {
-                    ["id"] = id, ["email"] = email, ["given_name"] = given, ["family_name"] = family, ["name"] = (given + " " + family).Trim(),
+                    ["id"] = id, ["email"] = account.Email, ["given_name"] = account.GivenName, ["family_name"] = account.FamilyName, ["name"] = account.Name,
                 });
-            OnSucceeded(new Account(email, new Dictionary<string, string>
+            OnSucceeded(new Account(account.Email, new Dictionary<string, string>
             {
                 ["access_token"] = accessToken,
                 ["token_type"] = "Bearer",
                 ["expires_in"] = "3599",
-                ["id_token"] = B64("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + B64(JsonConvert.SerializeObject(claims)) + ".",
+                ["id_token"] = account.IdToken(id),
             }));
         }
-
-        static string B64(string s) => B64(Encoding.UTF8.GetBytes(s));
-
-        static string B64(byte[] b) => Convert.ToBase64String(b).TrimEnd('=').Replace('+', '-').Replace('/', '_');
     }
 
     public class Response

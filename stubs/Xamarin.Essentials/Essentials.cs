@@ -2,10 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using StandIns;
 
 namespace Xamarin.Essentials
 {
@@ -131,22 +130,11 @@ namespace Xamarin.Essentials
         // unset, the user cancels the sheet. The id token is JWT-shaped and unsigned.
         public static Task<WebAuthenticatorResult> AuthenticateAsync(Options options = null)
         {
-            var account = Environment.GetEnvironmentVariable("APPLE_ACCOUNT");
-            if (string.IsNullOrWhiteSpace(account))
+            var account = SignInAccount.FromSetting("APPLE_ACCOUNT");
+            if (account == null)
                 throw new TaskCanceledException("The user cancelled Apple sign-in.");
-            var p = (account + ";;").Split(';');
-            var email = p[0].Trim();
-            var claims = new Dictionary<string, string> { ["email"] = email, ["given_name"] = p[1].Trim(), ["family_name"] = p[2].Trim(), ["sub"] = Sub(email) };
-            var token = B64("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + B64(JsonConvert.SerializeObject(claims)) + ".";
-            return Task.FromResult(new WebAuthenticatorResult(new Dictionary<string, string> { ["id_token"] = token }));
+            var sub = "001" + BitConverter.ToString(account.Hash, 0, 16).Replace("-", "").ToLowerInvariant();
+            return Task.FromResult(new WebAuthenticatorResult(new Dictionary<string, string> { ["id_token"] = account.IdToken(sub) }));
         }
-
-        static string Sub(string email)
-        {
-            using (var sha = SHA256.Create())
-                return "001" + BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(email.ToLowerInvariant())), 0, 16).Replace("-", "").ToLowerInvariant();
-        }
-
-        static string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
     }
 }

@@ -98,7 +98,8 @@ namespace Ralretix
                     else
                         bottomSheet.TranslateTo(bottomSheet.X, newY, 250, Easing.SpringOut);
 
-                    y = bottomSheet.TranslationY;
+                    // The snap has only begun, so the next pan starts from where it ends.
+                    y = newY;
 
                     // An offset of 0 is the closed state, so the sheet is hidden until it is
                     // opened again.

@@ -37,6 +37,18 @@ namespace Ralretix.Tests
         public static string NewDataHome() => Directory.CreateTempSubdirectory("ralretix-home").FullName;
 
         /// <summary>
+        /// A loopback address on a free port: nothing answers there until a server is started on it.
+        /// </summary>
+        public static string FreeUrl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return url;
+        }
+
+        /// <summary>
         /// Starts the app with the given settings, types the script and returns what the screen
         /// printed. A data folder that already chose its country starts at the login page.
         /// </summary>
@@ -87,10 +99,7 @@ namespace Ralretix.Tests
 
         public ServerFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Url = AppRun.FreeUrl();
             var start = new ProcessStartInfo("dotnet", "\"" + AppRun.Program("Server") + "\" --urls " + Url)
             {
                 RedirectStandardOutput = true,

@@ -78,13 +78,19 @@ namespace Ralretix.Tests
         }
 
         [Fact]
-        public void GoogleOnIosRunsTheBrowserFlowToHome()
+        public void GoogleOnIosRunsTheBrowserFlowToHomeAndAlertsWhenTheServerIsDown()
         {
             var (screen, log) = SignIn("Continuar con Google", "", ("GOOGLE_ACCOUNT", Ana), ("RUNTIME_PLATFORM", "iOS"));
             Assert.Contains("browser: https://accounts.google.com/o/oauth2/auth?", screen);
             Assert.Contains("route //Home", screen);
             Assert.Contains("item Noche de Salsa en el Parque", screen);
             Assert.Contains("POST /api/token/external user=ana@example.com -> 200", log);
+
+            var down = AppRun.App("tap COLOMBIA 🇨🇴\ntap Continuar con Google\nwait 1\nshow\n", AppRun.NewDataHome(), AppRun.FreeUrl(),
+                ("GOOGLE_ACCOUNT", Ana), ("RUNTIME_PLATFORM", "iOS"));
+            Assert.Contains("alert Aviso: Hubo un error al intentar hacer el Sign in, intentalo de nuevo", down);
+            Assert.Contains("route //Countries/Login", down);
+            Assert.DoesNotContain("error:", down);
         }
     }
 }

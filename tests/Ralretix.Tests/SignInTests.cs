@@ -1,4 +1,7 @@
 using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Ralretix.Tests
@@ -98,6 +101,35 @@ namespace Ralretix.Tests
             Assert.Contains("alert Registro Exitoso: Usuario registrado con exito", output);
             Assert.Contains("route //Home", After(output, "show"));
             Assert.Contains("POST /api/users user=luisa.rojas@example.com -> 200", server.Output);
+        }
+
+        [Fact]
+        public void TheRegistrationFormOpensWithNoStatesWhenColombiaIsNotListedOrTheServerIsDown()
+        {
+            var url = AppRun.FreeUrl();
+            using var others = new HttpListener();
+            others.Prefixes.Add(url + "/");
+            others.Start();
+            // Lists another country only; ends when the listener is closed.
+            Task.Run(() =>
+            {
+                while (true)
+                {
+                    var context = others.GetContext();
+                    var body = context.Request.Url.AbsolutePath == "/api/countries" ? "[{\"name\":\"Honduras\",\"states\":[{\"stateID\":1,\"name\":\"Cortés\"}]}]" : "{}";
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(body));
+                    context.Response.Close();
+                }
+            });
+
+            foreach (var api in new[] { url, AppRun.FreeUrl() })
+            {
+                var output = AppRun.App("tap COLOMBIA 🇨🇴\ngo Register\nshow\n", AppRun.NewDataHome(), api);
+                Assert.Contains("route //Countries/Login/Register", output);
+                Assert.Contains("picker Estado: ()", output);
+                Assert.DoesNotContain("error:", output);
+            }
         }
 
         [Fact]

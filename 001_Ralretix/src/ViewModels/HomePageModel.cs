@@ -189,6 +189,8 @@ namespace Ralretix.ViewModels
                             await App.Database.DeleteTimestampAsync();
                             await App.Database.SaveTimestampAsync(time);
                         }
+                        else
+                            Sales.Clear();
 
                         var getProfile = await _apiService.GetProfile(_token.access_token);
                         if (getProfile.StatusCode == HttpStatusCode.OK)
@@ -205,6 +207,7 @@ namespace Ralretix.ViewModels
                     // Any failure during the refresh marks the app offline, so the next refresh
                     // takes the cached path.
                     Status.IsConnected = false;
+                    IsBusy = false;
                 }
             }
             else

@@ -81,7 +81,7 @@ namespace Ralretix.ViewModels
             Task.Run(async () => { await InitializeAsync(); }).Wait();
            
             RegresarCommand = new Command(() => Regresar());
-            LoginCommand = new Command(() => Login());
+            LoginCommand = new Command(() => { bio = false; Login(); });
             RegistrarCommand = new Command(() => Registrar());
             _apiService = new ApiRalretixService();
         }

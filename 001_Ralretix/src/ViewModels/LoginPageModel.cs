@@ -77,7 +77,7 @@ namespace Ralretix.ViewModels
                     var (idToken,email, name, familyName, userid) = account;
 
                     // The token exchange runs off the UI thread. Navigation and alerts below are
-                    // pushed back with BeginInvokeOnMainThread.
+                    // pushed back with BeginInvokeOnMainThread, as is the alert for a failed request.
                     Task.Run( async () =>
                     {
 
@@ -95,7 +95,7 @@ namespace Ralretix.ViewModels
                             try { await App.Database.DeleteTokenAsync(); }
                             catch (Exception e)
                             {
-                                await Application.Current.MainPage.DisplayAlert("Aviso", e.Message, "OK");
+                                Device.BeginInvokeOnMainThread(async () => await Application.Current.MainPage.DisplayAlert("Aviso", e.Message, "OK"));
                             }
 
                             await App.Database.SaveTokenAsync(token);
@@ -112,7 +112,9 @@ namespace Ralretix.ViewModels
                                 
                             });
                         }
-                    });
+                    }).ContinueWith(t => Device.BeginInvokeOnMainThread(async () =>
+                        await Application.Current.MainPage.DisplayAlert("Aviso", "Hubo un error al intentar hacer el Sign in, intentalo de nuevo", "OK")),
+                        TaskContinuationOptions.OnlyOnFaulted);
                 });
 
             }
@@ -273,51 +275,58 @@ namespace Ralretix.ViewModels
             // any message.
             if (e.IsAuthenticated)
             {
-                // If the user is authenticated, request their basic user data from Google
-                var request = new OAuth2Request("GET", new System.Uri(Constants.UserInfoUrl), null, e.Account);
+                try
+                {
+                    // If the user is authenticated, request their basic user data from Google
+                    var request = new OAuth2Request("GET", new System.Uri(Constants.UserInfoUrl), null, e.Account);
 
-                var response = await request.GetResponseAsync();
+                    var response = await request.GetResponseAsync();
 
 
                 
-                if (response != null)
-                {
-                    // Deserialize the user data
+                    if (response != null)
+                    {
+                        // Deserialize the user data
                     
-                    var userJson =  await response.GetResponseTextAsync();
+                        var userJson =  await response.GetResponseTextAsync();
 
 
-                    user = JsonConvert.DeserializeObject<GoogleUser>(userJson);
+                        user = JsonConvert.DeserializeObject<GoogleUser>(userJson);
 
 
-                    // The Google id token from the OAuth account goes with the profile fields. The
-                    // last argument tells the backend which provider issued it.
-                    var result = await _apiService.GetToken(user.Email, user.GivenName, user.FamilyName, e.Account.Properties["id_token"], user.Id,"google");
-                    if (result.StatusCode==HttpStatusCode.OK)
-                    {
-                        var tokenstring = await  result.Content.ReadAsStringAsync();
-
-                        Token token = JsonConvert.DeserializeObject<Token>(tokenstring);
-
-                        try { await App.Database.DeleteTokenAsync(); }
-                        catch (Exception  eis)
+                        // The Google id token from the OAuth account goes with the profile fields. The
+                        // last argument tells the backend which provider issued it.
+                        var result = await _apiService.GetToken(user.Email, user.GivenName, user.FamilyName, e.Account.Properties["id_token"], user.Id,"google");
+                        if (result.StatusCode==HttpStatusCode.OK)
                         {
-                             System.Console.WriteLine(eis);
+                            var tokenstring = await  result.Content.ReadAsStringAsync();
+
+                            Token token = JsonConvert.DeserializeObject<Token>(tokenstring);
+
+                            try { await App.Database.DeleteTokenAsync(); }
+                            catch (Exception  eis)
+                            {
+                                 System.Console.WriteLine(eis);
+                            }
+                            await App.Database.SaveTokenAsync(token);
+
+                            await Shell.Current.GoToAsync("//Home");
+
                         }
-                        await App.Database.SaveTokenAsync(token);
+                        else
+                        {
+                            await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo iniciar sesión, Si no tienes cuenta, favor de registrarla en la Pagina Web", "OK");
+                        }
 
-                        await Shell.Current.GoToAsync("//Home");
+
+
+
 
                     }
-                    else
-                    {
-                        await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo iniciar sesión, Si no tienes cuenta, favor de registrarla en la Pagina Web", "OK");
-                    }
-
-
-
-
-
+                }
+                catch (Exception)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Aviso", "Hubo un error al intentar hacer el Sign in, intentalo de nuevo", "OK");
                 }
             }
         }

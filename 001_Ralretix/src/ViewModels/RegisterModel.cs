@@ -13,8 +13,8 @@ using Xamarin.Forms;
 namespace Ralretix.ViewModels
 {
     /// <summary>
-    /// View model for the registration form. The state list is loaded synchronously while the view
-    /// model is being built.
+    /// View model for the registration form. The state list is requested as the view model is
+    /// built and bound when it arrives, without holding up the page's creation.
     /// </summary>
     public class RegisterModel : BindableObject
     {
@@ -121,9 +121,9 @@ namespace Ralretix.ViewModels
             RegresarCommand = new Command(Regresar);
             RegisterCommand = new Command(Registrar);
             _apiService = new ApiRalretixService();
-            // Blocks the constructing thread until the states have loaded. Task.Run keeps the
-            // awaits off the caller's context, so the block does not deadlock on it.
-            Task.Run(async () => await InitializeAsync()).Wait();
+            // Not awaited: the picker fills in when the states arrive, and the UI thread is not
+            // held during the request.
+            _ = InitializeAsync();
         }
 
         async void Registrar()
@@ -186,17 +186,20 @@ namespace Ralretix.ViewModels
         }
 
         /// <summary>
-        /// If getStates returns null, an empty list is bound so that the picker never gets null.
+        /// If getStates returns null or the request fails, an empty list is bound so that the picker
+        /// never gets null.
         /// </summary>
         async Task InitializeAsync()
         {
-            List<State> states = await getStates();
+            List<State> states = null;
+            try { states = await getStates(); }
+            catch (Exception) { }
             States = new ObservableCollection<State>(states ?? new List<State>());
         }
 
         /// <summary>
-        /// Returns the states of the country named exactly "Colombia". If no country has that name,
-        /// FirstOrDefault yields null and reading States throws.
+        /// Returns the states of the country named exactly "Colombia", or null if no country has
+        /// that name.
         /// </summary>
         async Task<List<State>> getStates()
         {
@@ -205,7 +208,7 @@ namespace Ralretix.ViewModels
             {
                 var content = await response.Content.ReadAsStringAsync();
                 var o = JsonConvert.DeserializeObject<List<Country>>(content);
-                return o.Where(x => x.Name == "Colombia").FirstOrDefault().States;
+                return o.Where(x => x.Name == "Colombia").FirstOrDefault()?.States;
             }
             return null;
         }

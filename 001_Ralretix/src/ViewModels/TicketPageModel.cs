@@ -519,9 +519,11 @@ namespace Ralretix.ViewModels
                 // The QR is rendered at a fixed 1024×1024 on a transparent ground, so the page's
                 // rainbow shows between the modules. OnPaint stretches it to the canvas size.
                 var info = new SKImageInfo(1024, 1024);
-                var surface = SKSurface.Create(info);
+                using var surface = SKSurface.Create(info);
                 surface.Canvas.Render(data, info.Width, info.Height, SKColors.Transparent, SKColors.Black);
+                var shown = _image;
                 Image = surface.Snapshot();
+                shown?.Dispose();
             }
             else
             {
@@ -780,15 +782,15 @@ namespace Ralretix.ViewModels
         }
 
         /// <summary>
-        /// Ticks every second and returns true, so the timer never stops. When the countdown
-        /// reaches 0 it resets to 30 and rebuilds the codes. The first rebuild therefore happens on
-        /// the first tick, because CurrentSeconds starts at 0.
+        /// Ticks every second and returns true, so the timer never stops. The countdown goes from 30
+        /// to 1, then resets to 30 and rebuilds the codes: once every 30 ticks, the codes' step.
+        /// The first rebuild happens on the first tick, because CurrentSeconds starts at 0.
         /// </summary>
         void SetTimer()
         {
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
-                if (CurrentSeconds > 0)
+                if (CurrentSeconds > 1)
                     CurrentSeconds--;
                 else
                 {

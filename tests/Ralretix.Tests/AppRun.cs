@@ -37,6 +37,18 @@ namespace Ralretix.Tests
         public static string NewDataHome() => Directory.CreateTempSubdirectory("ralretix-home").FullName;
 
         /// <summary>
+        /// Waits up to a minute for done, e.g. for a line on the server's console.
+        /// </summary>
+        public static void Until(Func<bool> done)
+        {
+            for (var i = 0; !done(); i++)
+            {
+                Assert.True(i < 600, "waited in vain");
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>
         /// A loopback address on a free port: nothing answers there until a server is started on it.
         /// </summary>
         public static string FreeUrl()

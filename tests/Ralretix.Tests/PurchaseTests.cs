@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using SkiaSharp;
 using Xunit;
 using ZXing;
@@ -26,15 +25,6 @@ namespace Ralretix.Tests
         static string[] After(string output, string command) =>
             output.Split("> " + command + "\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
 
-        static void Until(Func<bool> done)
-        {
-            for (var i = 0; !done(); i++)
-            {
-                Assert.True(i < 600, "waited in vain");
-                Thread.Sleep(100);
-            }
-        }
-
         static string Decode(string png)
         {
             using var image = SKBitmap.Decode(png);
@@ -50,7 +40,7 @@ namespace Ralretix.Tests
             using var own = new ServerFixture();
             var output = Run(SignIn + "show\nrefresh\nshow\n", own.Url, () =>
             {
-                Until(() => Regex.Matches(own.Output, "GET /api/profile user=ana").Count == 2);
+                AppRun.Until(() => Regex.Matches(own.Output, "GET /api/profile user=ana").Count == 2);
                 own.Dispose();
                 return "refresh\nshow\nrefresh\nshow\ntap Noche de Salsa en el Parque\nshow\n";
             });
@@ -109,7 +99,7 @@ namespace Ralretix.Tests
                 + "type confirma el correo electrónico... = carlos@example.co\ntap TRANSFERIR\n"
                 + "type confirma el correo electrónico... = carlos@example.com\ntype código = 1\ntap TRANSFERIR\n", server.Url, () =>
             {
-                Until(() => Regex.Matches(server.Output, "boleto 1002 es").Count > mails);
+                AppRun.Until(() => Regex.Matches(server.Output, "boleto 1002 es").Count > mails);
                 var code = Regex.Matches(server.Output, @"boleto 1002 es (\d+)").Last().Groups[1].Value;
                 return $"type código = {code}\ntap TRANSFERIR\nshow\ntap Cancelar\nanswer No\nshow\ntap Cancelar\nanswer Si\nshow\n";
             });
@@ -134,6 +124,29 @@ namespace Ralretix.Tests
             var back = After(output, "show")[3];
             Assert.Contains("button Transferir", back);
             Assert.Contains("canvas", back);
+        }
+
+        [Fact]
+        public void WithTheServerGoneTheTransferRequestsSayToCheckTheConnection()
+        {
+            var home = AppRun.NewDataHome();
+            var own = new ServerFixture();
+            AppRun.App(Ticket + "tap 2\ntap Transferir\ntap GENERAR CODIGO\ntype Nombre completo del destinatario... = Carlos Gómez\n"
+                + "type correo electrónico del destinatario... = carlos@example.com\ntype confirma el correo electrónico... = carlos@example.com\n", () =>
+            {
+                AppRun.Until(() => own.Output.Contains("boleto 1002 es"));
+                return "type código = " + Regex.Match(own.Output, @"boleto 1002 es (\d+)").Groups[1].Value + "\ntap TRANSFERIR\n";
+            }, home, own.Url);
+            own.Dispose();
+
+            var output = AppRun.App("wait 2\ntap Noche de Salsa en el Parque\ntap MOSTRAR CÓDIGO DE BARRAS\ntap 2\ntap Cancelar\nanswer Si\n"
+                + "tap 1\ntap Transferir\ntap GENERAR CODIGO\ntype Nombre completo del destinatario... = Carlos Gómez\n"
+                + "type correo electrónico del destinatario... = carlos@example.com\ntype confirma el correo electrónico... = carlos@example.com\ntap TRANSFERIR\n", home, own.Url);
+
+            Assert.Contains("alert Aviso: No se pudo cancelar la transferencia, revisa tu conexión a internet", After(output, "answer Si")[0]);
+            Assert.Contains("alert Aviso: No se pudo enviar el código de verificación. Revisa tu conexión a internet", After(output, "tap GENERAR CODIGO")[0]);
+            Assert.Contains("alert Aviso: No se pudo transferir el boleto. Revisa tu conexión a internet", After(output, "tap TRANSFERIR")[0]);
+            Assert.DoesNotContain("error:", output);
         }
 
         [Fact]

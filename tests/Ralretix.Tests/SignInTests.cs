@@ -1,6 +1,7 @@
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -130,6 +131,24 @@ namespace Ralretix.Tests
                 Assert.Contains("picker Estado: ()", output);
                 Assert.DoesNotContain("error:", output);
             }
+        }
+
+        [Fact]
+        public void RegisteringWithTheServerGoneSaysToCheckTheConnection()
+        {
+            var own = new ServerFixture();
+            var output = AppRun.App("tap COLOMBIA 🇨🇴\n" + Form + "type correo electronico = luisa@example.com\ntype Correo electronico = luisa@example.com\n"
+                + "type Contraseña = Luisa2024\ntype Confirmar contraseña = Luisa2024\n", () =>
+            {
+                AppRun.Until(() => own.Output.Contains("GET /api/countries"));
+                Thread.Sleep(500);
+                own.Dispose();
+                return "tap Crear Cuenta\nshow\n";
+            }, AppRun.NewDataHome(), own.Url);
+
+            Assert.Contains("alert Error: Error al registrar usuario, revisa tu conexion a internet", output);
+            Assert.Contains("route //Countries/Login/Register", After(output, "show"));
+            Assert.DoesNotContain("error:", output);
         }
 
         [Fact]

@@ -167,7 +167,14 @@ namespace Ralretix.ViewModels
 
             // State is known to be non-null here because of the first check. The backing field is
             // read directly.
-            HttpResponseMessage response = await _apiService.RegisterUser(Names, LastNames, Email, Pass, _state.StateID);
+            HttpResponseMessage response;
+            // A request that cannot reach the server is told as a connection problem.
+            try { response = await _apiService.RegisterUser(Names, LastNames, Email, Pass, _state.StateID); }
+            catch (Exception)
+            {
+                await Application.Current.MainPage.DisplayAlert("Error", "Error al registrar usuario, revisa tu conexion a internet", "OK");
+                return;
+            }
 
             if (response.IsSuccessStatusCode)
             {

@@ -643,7 +643,14 @@ namespace Ralretix.ViewModels
                 // server as 409 Conflict.
                 transferRequest.verificationCode = CodigoOtp;
 
-                var response = await _apiService.PostTransfer(_token.access_token, transferRequest);
+                HttpResponseMessage response;
+                // A request that cannot reach the server is told as a connection problem.
+                try { response = await _apiService.PostTransfer(_token.access_token, transferRequest); }
+                catch (Exception)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo transferir el boleto. Revisa tu conexión a internet e inténtalo de nuevo.", "OK");
+                    return;
+                }
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -705,7 +712,14 @@ namespace Ralretix.ViewModels
         async void Otp()
         {
 
-            var response = await _apiService.PostTransferOtp(_token.access_token, TicketSelected.SaleDescriptionId.ToString());
+            HttpResponseMessage response;
+            // A request that cannot reach the server is told as a connection problem.
+            try { response = await _apiService.PostTransferOtp(_token.access_token, TicketSelected.SaleDescriptionId.ToString()); }
+            catch (Exception)
+            {
+                await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo enviar el código de verificación. Revisa tu conexión a internet e inténtalo de nuevo.", "OK");
+                return;
+            }
 
             if (response.IsSuccessStatusCode)
             {
@@ -841,7 +855,14 @@ namespace Ralretix.ViewModels
         public async void Cancel()
         {
 
-            var response = await _apiService.DeleteTransfer(_token.access_token, TicketSelected.SaleDescriptionId.ToString());
+            HttpResponseMessage response;
+            // A request that cannot reach the server is told as a connection problem.
+            try { response = await _apiService.DeleteTransfer(_token.access_token, TicketSelected.SaleDescriptionId.ToString()); }
+            catch (Exception)
+            {
+                await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo cancelar la transferencia, revisa tu conexión a internet e intentalo de nuevo", "OK");
+                return;
+            }
 
             if (response.IsSuccessStatusCode)
             {

@@ -130,7 +130,7 @@ namespace Ralretix.Tests
         public void WithTheServerGoneTheTransferRequestsSayToCheckTheConnection()
         {
             var home = AppRun.NewDataHome();
-            var own = new ServerFixture();
+            using var own = new ServerFixture();
             AppRun.App(Ticket + "tap 2\ntap Transferir\ntap GENERAR CODIGO\ntype Nombre completo del destinatario... = Carlos Gómez\n"
                 + "type correo electrónico del destinatario... = carlos@example.com\ntype confirma el correo electrónico... = carlos@example.com\n", () =>
             {

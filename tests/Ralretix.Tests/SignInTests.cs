@@ -136,7 +136,7 @@ namespace Ralretix.Tests
         [Fact]
         public void RegisteringWithTheServerGoneSaysToCheckTheConnection()
         {
-            var own = new ServerFixture();
+            using var own = new ServerFixture();
             var output = AppRun.App("tap COLOMBIA 🇨🇴\n" + Form + "type correo electronico = luisa@example.com\ntype Correo electronico = luisa@example.com\n"
                 + "type Contraseña = Luisa2024\ntype Confirmar contraseña = Luisa2024\n", () =>
             {

@@ -192,8 +192,6 @@ namespace Ralretix.ViewModels
 
             // The login type is recorded before the flow starts. Facebook sets 2 in LoadFbData.
             Status.LogInType = 3;
-      
-            string redirectUrl=null;
 
             // check platform and do desired result.
             switch (Device.RuntimePlatform)
@@ -202,33 +200,31 @@ namespace Ralretix.ViewModels
                 // service, whose result comes back through the GoogleSignIn message subscribed in
                 // the constructor. Other platforms do nothing.
                 case Device.iOS:
-                   
-                    redirectUrl = Constants.iOSRedirectUrl;
 
                     // New auth request
-                    var obj = new OAuth2Authenticator(
+                    var authenticator = new OAuth2Authenticator(
                         Constants.iOSClientId,
                         null,
                         Constants.Scope,
 
                         new System.Uri(Constants.AuthorizeUrl),
 
-                        new System.Uri(redirectUrl),
+                        new System.Uri(Constants.iOSRedirectUrl),
                         new System.Uri(Constants.AccessTokenUrl),
 
                         null,
                         true);
 
-                    obj.Completed += Authenticator_Completed;
+                    authenticator.Completed += Authenticator_Completed;
 
-                    obj.Error += Authenticator_Error;
+                    authenticator.Error += Authenticator_Error;
 
 
-                    AuthenticationState.Authenticator = obj;
+                    AuthenticationState.Authenticator = authenticator;
 
                     OAuthLoginPresenter presenter = new OAuthLoginPresenter();
 
-                    presenter.Login(obj);     // Login
+                    presenter.Login(authenticator);     // Login
 
                     break;
 

@@ -214,8 +214,8 @@ namespace Ralretix.ViewModels
             if (response.IsSuccessStatusCode)
             {
                 var content = await response.Content.ReadAsStringAsync();
-                var o = JsonConvert.DeserializeObject<List<Country>>(content);
-                return o.Where(x => x.Name == "Colombia").FirstOrDefault()?.States;
+                var countries = JsonConvert.DeserializeObject<List<Country>>(content);
+                return countries.Where(x => x.Name == "Colombia").FirstOrDefault()?.States;
             }
             return null;
         }

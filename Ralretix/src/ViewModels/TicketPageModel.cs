@@ -514,8 +514,7 @@ namespace Ralretix.ViewModels
                 ToShowTicket = true;
                 ToShowTicketMessage = false;
                 var qrGenerator = new QRCodeGenerator();
-                var eccLevel = ECCLevel.Q;
-                QRCodeData data = qrGenerator.CreateQrCode(TicketQrCode, eccLevel);
+                QRCodeData data = qrGenerator.CreateQrCode(TicketQrCode, ECCLevel.Q);
                 // The QR is rendered at a fixed 1024×1024 on a transparent ground, so the page's
                 // rainbow shows between the modules. OnPaint stretches it to the canvas size.
                 var info = new SKImageInfo(1024, 1024);
@@ -596,7 +595,7 @@ namespace Ralretix.ViewModels
             else
             {
                 bool response = await Application.Current.MainPage.DisplayAlert("Cancelar", "¿Deseas cancelar la transferencia?", "Si", "No");
-                if (response == true)
+                if (response)
                 {
                     Cancel();
                 }
@@ -665,9 +664,9 @@ namespace Ralretix.ViewModels
                     var jsonResponse = await response.Content.ReadAsStringAsync();
                     var json = JsonConvert.DeserializeObject<JObject>(jsonResponse);
                     // 400 responses are expected to carry a JSON "message". A missing key throws.
-                    var mes = json["message"].ToString();
+                    var message = json["message"].ToString();
 
-                    await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo transferir el boleto. " + mes, "OK");
+                    await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo transferir el boleto. " + message, "OK");
                 }
                 else if (response.StatusCode == HttpStatusCode.Conflict)
                 {
@@ -730,9 +729,9 @@ namespace Ralretix.ViewModels
 
                 var jsonResponse = await response.Content.ReadAsStringAsync();
                 var json = JsonConvert.DeserializeObject<JObject>(jsonResponse);
-                var mes = json["message"].ToString();
+                var message = json["message"].ToString();
 
-                await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo enviar el código de verificación. " + mes, "OK");
+                await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo enviar el código de verificación. " + message, "OK");
 
             }
             else
@@ -820,32 +819,32 @@ namespace Ralretix.ViewModels
 
             // Takes off the stored offset (device less server) so the code follows server time
             // rather than device time.
-            var secondsOfDay = DateTime.UtcNow.Subtract(_timeStamp.difference);
+            var serverTime = DateTime.UtcNow.Subtract(_timeStamp.difference);
 
             byte[] bytes = Base32Encoding.ToBytes("BASE32SECRETPLACEHOLDER");
             // 8-digit code on a 30-second step, so the value changes at each 30-second boundary of
             // the adjusted clock.
             var totp = new Totp(bytes, step: 30, totpSize: 8);
-            var token = totp.ComputeTotp(secondsOfDay);
+            var token = totp.ComputeTotp(serverTime);
 
             foreach (var tic in Tickets)
             {
 
                 // Payload format is "1.<barcode>-<unix seconds>-<totp>". For example, barcode 123
                 // at 1700000000 gives "1.123-1700000000-<code>".
-                tic.TicketQrCode = "1." + tic.Barcode + "-" + new DateTimeOffset(secondsOfDay).ToUnixTimeSeconds() + "-" + token;
+                tic.TicketQrCode = "1." + tic.Barcode + "-" + new DateTimeOffset(serverTime).ToUnixTimeSeconds() + "-" + token;
             }
 
 
             // Uses the selected ticket's barcode. UpdateValues then overwrites TicketQrCode from
             // TicketSelected, which was updated in the loop above.
-            TicketQrCode = "1." + _barcode + "-" + new DateTimeOffset(secondsOfDay).ToUnixTimeSeconds() + "-" + token;
+            TicketQrCode = "1." + _barcode + "-" + new DateTimeOffset(serverTime).ToUnixTimeSeconds() + "-" + token;
             UpdateValues();
         }
 
         public bool Status()
         {
-            return ToTransfer == "Transferir" ? true : false;
+            return ToTransfer == "Transferir";
         }
 
         /// <summary>
@@ -876,8 +875,8 @@ namespace Ralretix.ViewModels
             {
                 var jsonResponse = await response.Content.ReadAsStringAsync();
                 var json = JsonConvert.DeserializeObject<JObject>(jsonResponse);
-                var mes = json["message"].ToString();
-                await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo cancelar la transferencia. " + mes, "OK");
+                var message = json["message"].ToString();
+                await Application.Current.MainPage.DisplayAlert("Aviso", "No se pudo cancelar la transferencia. " + message, "OK");
             }
             else
             {

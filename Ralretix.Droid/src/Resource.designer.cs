@@ -45,15 +45,13 @@ namespace Ralretix.Droid {
 			
 			private Xml() { }
 		}
-		public
-		partial
-		class Style
-		{
-			static
-			Style()
-			{
-				Android.Runtime.ResourceIdManager.UpdateIdValues();
+		
+		public partial class Style {
+			
+			static Style() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
+			
 			private Style() { }
 		}
 	}

@@ -37,7 +37,7 @@ namespace Ralretix
         {
             // Google sign-out runs only on Android with login type 3; all other cases go straight
             // to sign-in.
-            if (Status.LogInType == 3 && Device.RuntimePlatform == "Android")
+            if (Status.LogInType == 3 && Device.RuntimePlatform == Device.Android)
             {
                 DependencyService.Get<Services.IGoogleSignInService>().SignOut();
             }

@@ -1,15 +1,15 @@
+using Ralretix.ViewModels;
+using Xamarin.Forms;
+
 namespace Ralretix
 {
-	using global::Xamarin.Forms;
-	
-	public partial class EventPage : global::Xamarin.Forms.ContentPage
-	{
-		
-		public EventPage()
-		{
-			InitializeComponent();
-			// All XAML bindings, Sale.* and TicketSelected, resolve against this model.
-			this.BindingContext = new global::Ralretix.ViewModels.EventPageModel();
-		}
-	}
+    public partial class EventPage : ContentPage
+    {
+        public EventPage()
+        {
+            InitializeComponent();
+            // All XAML bindings, Sale.* and TicketSelected, resolve against this model.
+            BindingContext = new EventPageModel();
+        }
+    }
 }

@@ -24,11 +24,9 @@ namespace Ralretix
 
             // Runs ModelActive on a pool thread and waits, so OnAppearing returns only after the
             // refresh completes.
-            var task = Task.Run(async () => {
-            await viewModel.ModelActive();
-        });
-        task.Wait();
-         
+            Task.Run(async () => {
+                await viewModel.ModelActive();
+            }).Wait();
         }
     }
 }

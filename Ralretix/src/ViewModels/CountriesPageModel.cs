@@ -38,7 +38,7 @@ namespace Ralretix.ViewModels
 
         public static async Task OnAppearing()
         {
-            if(_hasChecked != true)
+            if (!_hasChecked)
             {
                 _hasChecked = true;
                 await InitializeAsync();

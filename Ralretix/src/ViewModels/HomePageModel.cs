@@ -103,7 +103,7 @@ namespace Ralretix.ViewModels
                 _token = await App.Database.GetTokenAsync();
                 // A fresh collection on each appearance keeps the list from showing items of a
                 // previous session.
-                Sales = new ObservableCollection<Sale>(); ;
+                Sales = new ObservableCollection<Sale>();
                 if (_token == null)
                 {
                     await Shell.Current.GoToAsync("Login");
